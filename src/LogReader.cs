@@ -1,0 +1,90 @@
+using System;
+using System.Net.Sockets;
+using System.Text;
+using System.Net;
+
+namespace Enterprise
+{
+    /// <summary>
+    /// Viewer-side client of the service, with one shared instance. The service is driven by single
+    /// command bytes: 0 or 1 on start, 2 to clear.
+    /// </summary>
+    class LogReader
+    {
+        private LogReader()
+        { }
+
+        public static LogReader Default = new LogReader();
+
+        NetworkStream stream;
+        /// <summary>
+        /// A single read can hold part of an entry or several entries. The callback gets these raw
+        /// chunks, not whole entries.
+        /// </summary>
+        byte[] buffer = new byte[64000];
+
+        LogCallback logCallback;
+        public delegate void LogCallback(string log);
+
+        public void Stop()
+        {
+            if (stream != null)
+            {
+                stream.Close();
+                stream = null;
+            }
+        }
+
+        /// <summary>
+        /// Runs on a thread-pool thread. The callback has to marshal to the UI itself. Any error,
+        /// including the one after Stop closes the stream, ends the read loop.
+        /// </summary>
+        void OnReceiveData(IAsyncResult ar)
+        {
+            try
+            {
+                int len = stream.EndRead(ar);
+                string log = Encoding.UTF8.GetString(buffer, 0, len);
+                if (logCallback != null)
+                    logCallback(log);
+            }
+            catch (Exception ex)
+            {
+                LogFileManager.LoggerEvent(ex, "Error in LogReader.OnReceiveData!");
+                return;
+            }
+            stream.BeginRead(buffer, 0, buffer.Length, new AsyncCallback(OnReceiveData), null);
+        }
+
+        /// <summary>
+        /// Sends 1 to ask the service to replay earlier entries, or 0 for new entries only. If
+        /// already connected, the same connection is reused and the mode byte is sent again.
+        /// </summary>
+        public void Start(bool loadEarlierLogs, LogCallback logCallback, IPAddress serviceAddress)
+        {
+            this.logCallback = logCallback;
+            Connect(serviceAddress);
+            stream.WriteByte((byte)(loadEarlierLogs ? 1 : 0));
+            stream.BeginRead(buffer, 0, buffer.Length, new AsyncCallback(OnReceiveData), null);
+        }
+
+        void Connect(IPAddress serviceAddress)
+        {
+            if (stream == null)
+            {
+                TcpClient client = new TcpClient();
+                // Uses ReaderPort from the config, but the address comes from the caller.
+                client.Connect(serviceAddress, LogConfig.Default.ReaderPort);
+                stream = client.GetStream();
+            }
+        }
+
+        /// <summary>
+        /// Start must have run first; before that the stream is null.
+        /// </summary>
+        public void ClearCurrentLogFile()
+        {
+            stream.WriteByte((byte)2);
+        }
+    }
+}
