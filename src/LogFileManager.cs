@@ -170,7 +170,7 @@ namespace Enterprise
                 Directory.CreateDirectory(LogConfig.Default.LogDirectory);
             }
 
-            return string.Format("{0}\\{2}{1}.log", LogConfig.Default.LogDirectory, LogConfig.Default.DailyLog ? System.DateTime.Now.ToString("yyyy-MM-dd") : string.Empty, LogConfig.Default.LogFileName);
+            return Path.Combine(LogConfig.Default.LogDirectory, string.Format("{1}{0}.log", LogConfig.Default.DailyLog ? System.DateTime.Now.ToString("yyyy-MM-dd") : string.Empty, LogConfig.Default.LogFileName));
         }
 
     }

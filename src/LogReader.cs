@@ -37,13 +37,16 @@ namespace Enterprise
 
         /// <summary>
         /// Runs on a thread-pool thread. The callback has to marshal to the UI itself. Any error,
-        /// including the one after Stop closes the stream, ends the read loop.
+        /// including the one after Stop closes the stream, ends the read loop, and so does the end
+        /// of the stream when the service closes the connection.
         /// </summary>
         void OnReceiveData(IAsyncResult ar)
         {
             try
             {
                 int len = stream.EndRead(ar);
+                if (len == 0)
+                    return;
                 string log = Encoding.UTF8.GetString(buffer, 0, len);
                 if (logCallback != null)
                     logCallback(log);
