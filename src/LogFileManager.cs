@@ -12,6 +12,10 @@ namespace Enterprise
         private static int lastLogDay = -1;
         private static FileStream stream;
         /// <summary>
+        /// Held around each use of stream, since CheckFileName closes it and opens another.
+        /// </summary>
+        private static readonly object streamLock = new object();
+        /// <summary>
         /// Bytes in the current file, counted from the file's length when it is opened. Write
         /// compares this to LogConfig.LogFileQuota.
         /// </summary>
@@ -25,7 +29,7 @@ namespace Enterprise
         {
             try
             {
-                lock (stream)
+                lock (streamLock)
                 {
                     var size = (int)stream.Length;
                     var buffer = new byte[size + 1];
@@ -80,9 +84,9 @@ namespace Enterprise
         /// </summary>
         public static void Write(byte[] buffer, int length)
         {
-            CheckFileName();
-            lock (stream)
+            lock (streamLock)
             {
+                CheckFileName();
                 if (LogFileManager.logFileSize < LogConfig.Default.LogFileQuota)
                 {
                     stream.Write(buffer, 0, length);

@@ -22,6 +22,10 @@ namespace Enterprise
         /// chunks, not whole entries.
         /// </summary>
         byte[] buffer = new byte[64000];
+        /// <summary>
+        /// Keeps the bytes of a character that a read splits until the next read completes it.
+        /// </summary>
+        Decoder decoder = Encoding.UTF8.GetDecoder();
 
         LogCallback logCallback;
         public delegate void LogCallback(string log);
@@ -47,28 +51,32 @@ namespace Enterprise
                 int len = stream.EndRead(ar);
                 if (len == 0)
                     return;
-                string log = Encoding.UTF8.GetString(buffer, 0, len);
+                char[] chars = new char[decoder.GetCharCount(buffer, 0, len)];
+                string log = new string(chars, 0, decoder.GetChars(buffer, 0, len, chars, 0));
                 if (logCallback != null)
                     logCallback(log);
+                stream.BeginRead(buffer, 0, buffer.Length, new AsyncCallback(OnReceiveData), null);
             }
             catch (Exception ex)
             {
                 LogFileManager.LoggerEvent(ex, "Error in LogReader.OnReceiveData!");
                 return;
             }
-            stream.BeginRead(buffer, 0, buffer.Length, new AsyncCallback(OnReceiveData), null);
         }
 
         /// <summary>
         /// Sends 1 to ask the service to replay earlier entries, or 0 for new entries only. If
-        /// already connected, the same connection is reused and the mode byte is sent again.
+        /// already connected, the same connection and its read loop are reused and the mode byte
+        /// is sent again.
         /// </summary>
         public void Start(bool loadEarlierLogs, LogCallback logCallback, IPAddress serviceAddress)
         {
             this.logCallback = logCallback;
+            bool connected = stream != null;
             Connect(serviceAddress);
             stream.WriteByte((byte)(loadEarlierLogs ? 1 : 0));
-            stream.BeginRead(buffer, 0, buffer.Length, new AsyncCallback(OnReceiveData), null);
+            if (!connected)
+                stream.BeginRead(buffer, 0, buffer.Length, new AsyncCallback(OnReceiveData), null);
         }
 
         void Connect(IPAddress serviceAddress)

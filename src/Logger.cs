@@ -79,8 +79,9 @@ namespace Enterprise
                 if (useLogService && logServiceStream != null)
                 {
                     // If this write fails, the error goes to LoggerEvent and the entry is not
-                    // written to the local file.
-                    logServiceStream.Write(buffer, 0, buffer.Length);
+                    // written to the local file. The lock keeps entries of several threads whole.
+                    lock (logServiceStream)
+                        logServiceStream.Write(buffer, 0, buffer.Length);
                 }
                 else
                     LogFileManager.Write(buffer, buffer.Length);

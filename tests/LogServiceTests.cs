@@ -82,5 +82,39 @@ namespace Enterprise
             Thread.Sleep(1000);
             LogReader.Default.Stop();
         }
+
+        [Fact]
+        public void ASecondStartKeepsOneReadLoopAndStopInTheCallbackEndsIt()
+        {
+            LogConfig.Default.ReaderPort = readerPort;
+            StringBuilder received = new StringBuilder();
+            int running = 0;
+            bool overlapped = false;
+            LogReader.LogCallback callback = log =>
+            {
+                overlapped |= Interlocked.Increment(ref running) > 1;
+                lock (received)
+                {
+                    // The first chunk is held while the second example's entries come in.
+                    if (received.Length == 0)
+                        Thread.Sleep(1000);
+                    received.Append(log);
+                    // Stop while the read completes: the loop ends instead of reading on a closed stream.
+                    if (Programs.Count(received.ToString(), "Trace from Main") == 2)
+                        LogReader.Default.Stop();
+                }
+                Interlocked.Decrement(ref running);
+            };
+            LogReader.Default.Start(false, callback, IPAddress.Loopback);
+            LogReader.Default.Start(false, callback, IPAddress.Loopback);
+            Programs.RunExample(writerConfig);
+            Assert.True(Programs.WaitFor(() => running == 1));
+            Programs.RunExample(writerConfig);
+
+            Assert.True(Programs.WaitFor(() => { lock (received) return Programs.Count(received.ToString(), Programs.ExampleEntries) == 2; }));
+            Assert.False(overlapped);
+            // Time for a read after Stop to fail, as it would, in this test.
+            Thread.Sleep(500);
+        }
     }
 }
