@@ -113,7 +113,7 @@ namespace Enterprise
 
             Assert.True(Programs.WaitFor(() => { lock (received) return Programs.Count(received.ToString(), Programs.ExampleEntries) == 2; }));
             Assert.False(overlapped);
-            // Time for a read after Stop to fail, as it would, in this test.
+            // The read that Stop ended fails now, while this test still runs.
             Thread.Sleep(500);
         }
     }
