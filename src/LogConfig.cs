@@ -307,28 +307,28 @@ namespace Enterprise
             // concurrent subscribers from being lost.
             add
             {
-                System.ComponentModel.PropertyChangedEventHandler handler = this.PropertyChangedHandlers;
-                System.ComponentModel.PropertyChangedEventHandler handler2;
+                System.ComponentModel.PropertyChangedEventHandler current = this.PropertyChangedHandlers;
+                System.ComponentModel.PropertyChangedEventHandler snapshot;
                 do
                 {
-                    handler2 = handler;
-                    System.ComponentModel.PropertyChangedEventHandler handler3 = ((System.ComponentModel.PropertyChangedEventHandler)(System.Delegate.Combine(handler2, value)));
-                    handler = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(ref PropertyChangedHandlers, handler3, handler2);
+                    snapshot = current;
+                    System.ComponentModel.PropertyChangedEventHandler updated = ((System.ComponentModel.PropertyChangedEventHandler)(System.Delegate.Combine(snapshot, value)));
+                    current = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(ref PropertyChangedHandlers, updated, snapshot);
                 }
-                while ((handler != handler2));
+                while ((current != snapshot));
             }
             // Same compare-and-swap loop as add, using Delegate.Remove.
             remove
             {
-                System.ComponentModel.PropertyChangedEventHandler handler = this.PropertyChangedHandlers;
-                System.ComponentModel.PropertyChangedEventHandler handler2;
+                System.ComponentModel.PropertyChangedEventHandler current = this.PropertyChangedHandlers;
+                System.ComponentModel.PropertyChangedEventHandler snapshot;
                 do
                 {
-                    handler2 = handler;
-                    System.ComponentModel.PropertyChangedEventHandler handler3 = ((System.ComponentModel.PropertyChangedEventHandler)(System.Delegate.Remove(handler2, value)));
-                    handler = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(ref PropertyChangedHandlers, handler3, handler2);
+                    snapshot = current;
+                    System.ComponentModel.PropertyChangedEventHandler updated = ((System.ComponentModel.PropertyChangedEventHandler)(System.Delegate.Remove(snapshot, value)));
+                    current = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(ref PropertyChangedHandlers, updated, snapshot);
                 }
-                while ((handler != handler2));
+                while ((current != snapshot));
             }
         }
 
