@@ -95,7 +95,7 @@ namespace Enterprise
         /// </summary>
         public void ClearCurrentLogFile()
         {
-            stream.WriteByte((byte)2);
+            stream.WriteByte(2);
         }
     }
 }
